@@ -1,0 +1,46 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Linq.Expressions;
+
+namespace Daldenor.Jalsanor.Tools.QueryableExpressions.Parsers
+{
+    /// <summary>
+    /// Removes the outer calls such as Count or First until it reaches one that returns
+    /// IEnumerable&lt;T&gt;; that call and everything below it are kept.
+    /// </summary>
+    public class ExtractEnumerableExpressionVisitor<T> : ExpressionVisitor
+    {
+        private readonly Type _findType = typeof(IEnumerable<T>);
+
+        private bool _isFounded;
+
+        public static Expression Convert(Expression expression)
+        {
+            return new ExtractEnumerableExpressionVisitor<T>().Visit(expression);
+        }
+
+        protected ExtractEnumerableExpressionVisitor()
+        {
+        }
+
+        protected override Expression VisitMethodCall(MethodCallExpression node)
+        {
+            // The flag stays set, so once a matching call is found every inner call is kept.
+            _isFounded |= _findType.IsAssignableFrom(node.Type);
+
+            if (!_isFounded)
+            {
+                return ExptractMethod(node);
+            }
+
+            return base.VisitMethodCall(node);
+        }
+
+        private Expression ExptractMethod(MethodCallExpression node)
+        {
+            // A call with no arguments is kept as it is.
+            return node.Arguments.FirstOrDefault() ?? node;
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+using System.Linq.Expressions;
+
+namespace Daldenor.Jalsanor.Tools.QueryableExpressions.Parsers
+{
+    /// <summary>
+    /// Reports whether the outermost call has the given method name.
+    /// </summary>
+    public class MethodFinderExpressionVisitor : ExpressionVisitor
+    {
+        private bool _isFind;
+        private String _linqMethod;
+
+        public static bool Find(Expression expr, string linqMethod)
+        {
+            var visitor = new MethodFinderExpressionVisitor() { _linqMethod = linqMethod };
+            visitor.Visit(expr);
+            return visitor._isFind;
+        }
+
+        protected override Expression VisitMethodCall(MethodCallExpression expression)
+        {
+            _isFind = _isFind || _linqMethod.Equals(expression.Method.Name);
+            // The child nodes are not visited, so only the root call is checked.
+            return expression;
+        }
+    }
+}
