@@ -217,6 +217,11 @@ namespace ACSEventsMSSQLToSQLiteMigrator
 
         public static void UpdateAutoIncrementKey(SqliteConnection connection, string table, int val)
         {
+            var cmd = new SqliteCommand("UPDATE [sqlite_sequence] SET [seq] = @val WHERE [name] = @table", connection);
+            cmd.Parameters.AddWithValue("@val", val);
+            cmd.Parameters.AddWithValue("@table", table);
+
+            cmd.ExecuteNonQuery();
         }
     }
 

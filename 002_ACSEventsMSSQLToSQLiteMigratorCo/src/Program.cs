@@ -1,4 +1,5 @@
 using ACSEventsMSSQLToSQLiteMigrator;
+using ACSEventsMSSQLToSQLiteMigratorBase;
 using System;
 using System.Threading;
 
@@ -61,7 +62,7 @@ namespace ACSEventsMSSQLToSQLiteMigratorConsole
             // The exit code is written before the event is set, so Main reads 0 or 1 only after
             // completion has been recorded.
             _errorCode = complete ? 0 : 1;
-            Console.WriteLine(complete ? TextResourcesHelper.GetString(TextResources.EventExtractorScreen_MoveComplete_OperationComplete) : TextResourcesHelper.GetString(TextResources.EventExtractorScreen_MoveComplete_OperationFailed));
+            Console.WriteLine(complete ? TextResourcesHelper.GetString(TextResources.SuccessMigrationComplete) : TextResourcesHelper.GetString(TextResources.BreakMigration));
             _event.Set();
         }
     }

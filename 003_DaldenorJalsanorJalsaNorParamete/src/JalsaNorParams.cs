@@ -747,109 +747,109 @@ namespace Daldenor.Jalsanor.JalsaNorParameters
         public static bool IsShowCompressionInfo
         {
             get { return GetDebugBoolParameter(DebugParams.ShowCompressionInfo); }
-            set { FileStore.SetParameter(DebugParams.ShowCompressionInfo.ToString(), value); }
+            set { FileStore.SetDebugParameter(DebugParams.ShowCompressionInfo.ToString(), value); }
         }
 
         public static bool IsNeedTestPing
         {
             get { return GetDebugBoolParameter(DebugParams.IsNeedTestPing); }
-            set { FileStore.SetParameter(DebugParams.IsNeedTestPing.ToString(), value); }
+            set { FileStore.SetDebugParameter(DebugParams.IsNeedTestPing.ToString(), value); }
         }
 
         public static bool IsVideoRenderDebug
         {
             get { return GetDebugBoolParameter(DebugParams.IsVideoRenderDebug); }
-            set { FileStore.SetParameter(DebugParams.IsVideoRenderDebug.ToString(), value); }
+            set { FileStore.SetDebugParameter(DebugParams.IsVideoRenderDebug.ToString(), value); }
         }
 
         public static bool IsDisplayDevicesDebug
         {
             get { return GetDebugBoolParameter(DebugParams.IsDisplayDevicesDebug); }
-            set { FileStore.SetParameter(DebugParams.IsDisplayDevicesDebug.ToString(), value); }
+            set { FileStore.SetDebugParameter(DebugParams.IsDisplayDevicesDebug.ToString(), value); }
         }
         
         public static double MaxH264Resolution
         {
             get { return GetDebugDoubleParameter(DebugParams.MaxH264Resolution); }
-            set { FileStore.SetParameter(DebugParams.MaxH264Resolution.ToString(), value); }
+            set { FileStore.SetDebugParameter(DebugParams.MaxH264Resolution.ToString(), value); }
         }
 
         public static int DispatcherReportPeriod
         {
             get { return GetDebugIntParameter(DebugParams.DispatcherReportPeriod); }
-            set { FileStore.SetParameter(DebugParams.DispatcherReportPeriod.ToString(), value); }
+            set { FileStore.SetDebugParameter(DebugParams.DispatcherReportPeriod.ToString(), value); }
         }
 
         public static bool DispatcherQueryReportCapsEnabled
         {
             get { return GetDebugBoolParameter(DebugParams.DispatcherQueryReportCapsEnabled); }
-            set { FileStore.SetParameter(DebugParams.DispatcherQueryReportCapsEnabled.ToString(), value); }
+            set { FileStore.SetDebugParameter(DebugParams.DispatcherQueryReportCapsEnabled.ToString(), value); }
         }
 
         public static bool DetailedOrionLog
         {
             get { return GetDebugBoolParameter(DebugParams.DetailedOrionLog); }
-            set { FileStore.SetParameter(DebugParams.DetailedOrionLog.ToString(), value); }
+            set { FileStore.SetDebugParameter(DebugParams.DetailedOrionLog.ToString(), value); }
         }
 
         public static bool DetailedCreateConfigurationLog
         {
             get { return GetDebugBoolParameter(DebugParams.DetailedCreateConfigurationLog); }
-            set { FileStore.SetParameter(DebugParams.DetailedCreateConfigurationLog.ToString(), value); }
+            set { FileStore.SetDebugParameter(DebugParams.DetailedCreateConfigurationLog.ToString(), value); }
         }
 
         public static bool NetTestPingUtil
         {
             get { return GetDebugBoolParameter(DebugParams.NetTestPingUtil); }
-            set { FileStore.SetParameter(DebugParams.NetTestPingUtil.ToString(), value); }
+            set { FileStore.SetDebugParameter(DebugParams.NetTestPingUtil.ToString(), value); }
         }
 
         public static string ExternalSystemEmulatorAddresses
         {
             get { return GetDebugStringParameter(DebugParams.ExternalSystemEmulatorAddresses); }
-            set { FileStore.SetParameter(DebugParams.ExternalSystemEmulatorAddresses.ToString(), value); }
+            set { FileStore.SetDebugParameter(DebugParams.ExternalSystemEmulatorAddresses.ToString(), value); }
         }
 
         public static bool IsExportACSEmployeePhoto
         {
             get { return GetDebugBoolParameter(DebugParams.IsExportACSEmployeePhoto); }
-            set { FileStore.SetParameter(DebugParams.IsExportACSEmployeePhoto.ToString(), value); }
+            set { FileStore.SetDebugParameter(DebugParams.IsExportACSEmployeePhoto.ToString(), value); }
         }
 
         public static bool AllowDublicateRTSPAddress
         {
             get { return GetDebugBoolParameter(DebugParams.AllowDublicateRTSPAddress); }
-            set { FileStore.SetParameter(DebugParams.AllowDublicateRTSPAddress.ToString(), value); }
+            set { FileStore.SetDebugParameter(DebugParams.AllowDublicateRTSPAddress.ToString(), value); }
         }
 
         public static bool IsServiceSnifferEnabled
         {
             get { return GetDebugBoolParameter(DebugParams.IsServiceSnifferEnabled); }
-            set { FileStore.SetParameter(DebugParams.IsServiceSnifferEnabled.ToString(), value); }
+            set { FileStore.SetDebugParameter(DebugParams.IsServiceSnifferEnabled.ToString(), value); }
         }
 
         public static bool DisableQuestIpValidation
         {
             get { return GetDebugBoolParameter(DebugParams.DisableQuestIpValidation); }
-            set { FileStore.SetParameter(DebugParams.DisableQuestIpValidation.ToString(), value); }
+            set { FileStore.SetDebugParameter(DebugParams.DisableQuestIpValidation.ToString(), value); }
         }
 
         public static bool EnableFullQuestDataBankCaching
         {
             get { return GetDebugBoolParameter(DebugParams.EnableFullQuestDataBankCaching); }
-            set { FileStore.SetParameter(DebugParams.EnableFullQuestDataBankCaching.ToString(), value); }
+            set { FileStore.SetDebugParameter(DebugParams.EnableFullQuestDataBankCaching.ToString(), value); }
         }
 
         public static bool EnableFullZKTecoScheduleLog
         {
             get { return GetDebugBoolParameter(DebugParams.EnableFullZKTecoScheduleLog); }
-            set { FileStore.SetParameter(DebugParams.EnableFullZKTecoScheduleLog.ToString(), value); }
+            set { FileStore.SetDebugParameter(DebugParams.EnableFullZKTecoScheduleLog.ToString(), value); }
         }
 
         public static bool EnableFullExternalSystemLog
         {
             get { return GetDebugBoolParameter(DebugParams.EnableFullExternalSystemLog); }
-            set { FileStore.SetParameter(DebugParams.EnableFullExternalSystemLog.ToString(), value); }
+            set { FileStore.SetDebugParameter(DebugParams.EnableFullExternalSystemLog.ToString(), value); }
         }
 
         public static bool TotalPOS
@@ -861,7 +861,7 @@ namespace Daldenor.Jalsanor.JalsaNorParameters
 
             set
             {
-                    FileStore.SetParameter(DebugParams.TotalPOS.ToString(), value);
+                    FileStore.SetDebugParameter(DebugParams.TotalPOS.ToString(), value);
             }
         }
 
@@ -874,7 +874,7 @@ namespace Daldenor.Jalsanor.JalsaNorParameters
 
             set
             {
-                FileStore.SetParameter(DebugParams.ACS.ToString(), value);
+                FileStore.SetDebugParameter(DebugParams.ACS.ToString(), value);
             }
         }
 
@@ -887,7 +887,7 @@ namespace Daldenor.Jalsanor.JalsaNorParameters
 
             set
             {
-                FileStore.SetParameter(DebugParams.HeatMap.ToString(), value);
+                FileStore.SetDebugParameter(DebugParams.HeatMap.ToString(), value);
             }
         }
 
@@ -900,26 +900,26 @@ namespace Daldenor.Jalsanor.JalsaNorParameters
 
             set
             {
-                FileStore.SetParameter(DebugParams.Face.ToString(), value);
+                FileStore.SetDebugParameter(DebugParams.Face.ToString(), value);
             }
         }
 
         public static bool FakeFaceSdk
         {
             get { return GetDebugBoolParameter(DebugParams.FakeFaceSdk); }
-            set { FileStore.SetParameter(DebugParams.FakeFaceSdk.ToString(), value); }
+            set { FileStore.SetDebugParameter(DebugParams.FakeFaceSdk.ToString(), value); }
         }
 
         public static bool IsAllowChangeClipCodec
         {
             get { return GetDebugBoolParameter(DebugParams.IsAllowChangeClipCodec); }
-            set { FileStore.SetParameter(DebugParams.IsAllowChangeClipCodec.ToString(), value); }
+            set { FileStore.SetDebugParameter(DebugParams.IsAllowChangeClipCodec.ToString(), value); }
         }
 
         public static bool EnableACSEventsDB
         {
             get { return GetDebugBoolParameter(DebugParams.EnableACSEventsDB); }
-            set { FileStore.SetParameter(DebugParams.EnableACSEventsDB.ToString(), value); }
+            set { FileStore.SetDebugParameter(DebugParams.EnableACSEventsDB.ToString(), value); }
         }
 
         #endregion

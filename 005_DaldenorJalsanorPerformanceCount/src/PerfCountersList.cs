@@ -24,7 +24,7 @@ namespace Daldenor.Jalsanor.PerformanceCounters
             SafeNullCounter = new SafeNullPerfCounter();
             // Read once per process; changing the debug parameter takes effect only after a
             // restart.
-            IsPerfCountersEnable = JalsaNorParams.GetDebugBoolParameter(DebugParams.LinuxOptimize_1);
+            IsPerfCountersEnable = JalsaNorParams.GetDebugBoolParameter(DebugParams.IsPerfCountersEnable);
         }
 
         private readonly List<IPerfCounter> _counters = new List<IPerfCounter>();

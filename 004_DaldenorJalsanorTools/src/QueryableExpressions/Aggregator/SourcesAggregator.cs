@@ -41,6 +41,7 @@ namespace Daldenor.Jalsanor.Tools.QueryableExpressions.Aggregator
 
         private void LogExpressions(string logMessage)
         {
+            Log.Trace(logMessage);
         }
 
         public bool IsDirtyData

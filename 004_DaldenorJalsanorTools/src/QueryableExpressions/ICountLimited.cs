@@ -1,0 +1,7 @@
+namespace Daldenor.Jalsanor.Tools.QueryableExpressions
+{
+    public interface ICountLimited
+    {
+        int Limit { get; set; }
+    }
+}
