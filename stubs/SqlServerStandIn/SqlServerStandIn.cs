@@ -47,7 +47,9 @@ namespace SqlServerStandIn
             {
                 server.Start();
                 Console.WriteLine($"Listening on 127.0.0.1:{server.Port}, Enter stops");
-                Console.ReadLine();
+                // Without a console to read (started in the background) it runs until killed.
+                if (Console.ReadLine() == null)
+                    Thread.Sleep(Timeout.Infinite);
             }
         }
 
