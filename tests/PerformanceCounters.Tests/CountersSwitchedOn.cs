@@ -33,11 +33,6 @@ namespace Daldenor.Jalsanor.PerformanceCounters.Tests
 
     /// <summary>
     /// Mono keeps one value per counter of a custom category, whatever the instance name, so the
-    /// tests compare what a call adds; and its categories share one memory page, so each test
-    /// deletes the categories it made.
-    /// </summary>
-    /// <summary>
-    /// Mono keeps one value per counter of a custom category, whatever the instance name, so the
     /// tests compare what a call adds. Its categories share one memory page a process, which
     /// the seven categories outgrow, so they are tested in two projects.
     /// </summary>
