@@ -53,6 +53,11 @@ namespace ACSEventsMSSQLToSQLiteMigrator
         private HashSet<Guid> _messagesCache = new HashSet<Guid>();
 
         /// <summary>
+        /// Breathalyzer value parsed from a message text, for the later events that share its id.
+        /// </summary>
+        private Dictionary<Guid, double> _promilleCache = new Dictionary<Guid, double>();
+
+        /// <summary>
         /// Maps a source key id to the integer [Key].[Id] written for it. Events use it to resolve
         /// their key, and fall back to _unknownKey when the id is absent.
         /// </summary>
@@ -350,7 +355,7 @@ namespace ACSEventsMSSQLToSQLiteMigrator
                 MoveProcess?.Invoke(this, new MoveDescription { OperationName = TextResourcesHelper.GetString(TextResources.CopyProcess) });
                 SQLiteWriter.RestoreTempDB(_vnPath, tmpFile);
             }
-            catch (Exception e) when (!(e is IOException))
+            catch (Exception e) when (e is IOException)
             {
                 throw new Exception(TextResourcesHelper.GetString(TextResources.ACSDBFileBusy), e);
             }
@@ -431,7 +436,7 @@ namespace ACSEventsMSSQLToSQLiteMigrator
                         indKey++;
 
                         Guid keyId = reader.SafeGetGuid(0);
-                        string keyData = reader.GetString(2) ?? string.Empty;
+                        string keyData = reader.SafeGetString(2);
                         // The cache is filled before the insert, so if the insert throws the cache
                         // already holds the id.
                         _keysCache[keyId] = indKey;
@@ -451,11 +456,9 @@ namespace ACSEventsMSSQLToSQLiteMigrator
 
                         command.ExecuteNonQuery();
 
-                        // Progress is reported only when the new id is a multiple of 10, and it
-                        // reports the id itself rather than a per-run count.
-                        if (indKey % 10 == 0)
+                        // Progress is reported on every tenth key copied in this run.
+                        if (++md.Iteration % 10 == 0)
                         {
-                            md.Iteration = indKey;
                             MoveProcess?.Invoke(this, md);
                         }
                     }
@@ -554,9 +557,9 @@ namespace ACSEventsMSSQLToSQLiteMigrator
 
             indKey++;
 
-            // Keyed by employee.Id. For employees read from [Employers], this is the [EmployeeID]
-            // column, not [ID].
-            _employeeCache[employee.Id] = indKey;
+            // Keyed by employee.Hash. For employees read from [Employers], this is the [ID] column,
+            // which events name in [SubSubjectID].
+            _employeeCache[employee.Hash] = indKey;
             
             SqliteCommand commandEmployee = new SqliteCommand(
                 @"INSERT INTO [Person] ([Id], [LastUsageInt64], [PersonId], [Hash], [Name], [Surname], [Patronymic], [Number], [WorkPhone], [PersonalPhone], [EMail], [Comment], [Group], [GroupId], [Position], [PositionId], [Photo]) VALUES (@Id, @LastUsageInt64, @PersonId, @Hash, @Name, @Surname, @Patronymic, @Number, @WorkPhone, @PersonalPhone, @EMail, @Comment, @Group, @GroupId, @Position, @PositionId, @Photo)",
@@ -585,9 +588,8 @@ namespace ACSEventsMSSQLToSQLiteMigrator
             commandEmployee.ExecuteNonQuery();
 
 
-            if (indKey % 10 == 0)
+            if (++mdEmployee.Iteration % 10 == 0)
             {
-                mdEmployee.Iteration = indKey;
                 MoveProcess?.Invoke(this, mdEmployee);
             }
 
@@ -643,13 +645,13 @@ namespace ACSEventsMSSQLToSQLiteMigrator
                 {
                     Hash = reader.SafeGetGuid(0),
                     Id = reader.SafeGetGuid(1),
-                    Name = reader.GetString(2) ?? string.Empty,
-                    Surname = reader.GetString(3) ?? string.Empty,
-                    Patronymic = reader.GetString(4) ?? string.Empty,
-                    Position = reader.GetString(5) ?? string.Empty,
-                    WorkPhoneNumber = reader.GetString(6) ?? string.Empty,
-                    PersonalPhoneNumber = reader.GetString(7) ?? string.Empty,
-                    Division = reader.GetString(8) ?? string.Empty,
+                    Name = reader.SafeGetString(2),
+                    Surname = reader.SafeGetString(3),
+                    Patronymic = reader.SafeGetString(4),
+                    Position = reader.SafeGetString(5),
+                    WorkPhoneNumber = reader.SafeGetString(6),
+                    PersonalPhoneNumber = reader.SafeGetString(7),
+                    Division = reader.SafeGetString(8),
                     Photo = (reader[9] as byte[]) ?? _emptyArray,
                 };
             }
@@ -801,7 +803,7 @@ namespace ACSEventsMSSQLToSQLiteMigrator
                     DateTime ts = DateTime.SpecifyKind(dataReader.GetDateTime(0), DateTimeKind.Local);
                     Guid subjectId = dataReader.SafeGetGuid(1);
                     Guid subjectType = dataReader.SafeGetGuid(2);
-                    string subjName = dataReader.GetString(3) ?? string.Empty;
+                    string subjName = dataReader.SafeGetString(3);
                     Guid messageId = dataReader.SafeGetGuid(4);
                     Guid messageCategoryGuid = dataReader.SafeGetGuid(5);
                     Guid messageText = dataReader.SafeGetGuid(6);
@@ -809,7 +811,7 @@ namespace ACSEventsMSSQLToSQLiteMigrator
                     // Columns 8 ([SubSubjectTypeID]) and 10 ([UserName]) are read and discarded.
                     dataReader.SafeGetGuid(8);
                     Guid userGuid = dataReader.SafeGetGuid(9);
-                    dataReader.GetString(10);
+                    dataReader.SafeGetString(10);
                     Guid userDivision = dataReader.SafeGetGuid(11);
                     // Column 12 of the SELECT is [KeyID] and column 13 is [PositionID].
                     Guid keyGuid = dataReader.SafeGetGuid(GrantedPassageAccessIndex);
@@ -826,9 +828,8 @@ namespace ACSEventsMSSQLToSQLiteMigrator
                     double promille = double.NaN;
 
                     // Each message text id is copied into [MessageText] once per run, on the first
-                    // event that uses it. The breathalyzer value is parsed only on that first
-                    // event, so later events sharing the text id are written without
-                    // [BreathalyzerFactor].
+                    // event that uses it. The breathalyzer value is parsed on that first event and
+                    // kept for later events sharing the text id.
                     if (!_messagesCache.Contains(messageText))
                     {
                         _messagesCache.Add(messageText);
@@ -853,6 +854,11 @@ namespace ACSEventsMSSQLToSQLiteMigrator
                             ExecAddToMessageText(insertCommandTest, messageText, locale, text, currentTime);
                         }
                     }
+
+                    if (promilleParsed)
+                        _promilleCache[messageText] = promille;
+                    else if (isAlcotest)
+                        promilleParsed = _promilleCache.TryGetValue(messageText, out promille);
 
                     // Events whose key or employee is unknown point to the placeholder rows
                     // created earlier.

@@ -23,6 +23,7 @@ namespace ACSEventsMSSQLToSQLiteMigrator.Tests
         private const string Granted = "E707B000-9014-4C32-8C1D-51757C2B632E";
         private const string KeyId = "6A1C7C8E-1D5B-4C44-9E0B-8E0E3D1A2B01";
         private const string EmployeeId = "3B2F0E6C-8E8A-4C7B-9A53-2F41C8A6D702";
+        private const string EmployeeHashId = "4C3A1F7D-9F9B-4D8C-AB64-3A52D9B7E813";
         private const string OldEmployeeId = "9C1D2E3F-4A5B-4C6D-8E7F-0A1B2C3D4E03";
         private const string TextId = "5D4C3B2A-1F0E-4D9C-8B7A-6F5E4D3C2B04";
         private const string DivisionId = "7E6D5C4B-3A29-4817-9605-F4E3D2C1B005";
@@ -83,13 +84,14 @@ namespace ACSEventsMSSQLToSQLiteMigrator.Tests
         private void FillVNEvent(int version = 400)
         {
             Exec("INSERT INTO DBVersion VALUES (@p0)", version);
-            Exec("INSERT INTO AccessKeys VALUES (@p0, @p1, '0001')", KeyId, EmployeeId);
-            Exec("INSERT INTO Employers VALUES (@p0, @p0, 'Иван', 'Петров', 'Сергеевич', 'Охранник', '101', '+7900', 'Охрана', x'0102')", EmployeeId);
+            Exec("INSERT INTO AccessKeys VALUES (@p0, @p1, '0001')", KeyId, EmployeeHashId);
+            Exec("INSERT INTO Employers VALUES (@p0, @p1, 'Иван', 'Петров', NULL, NULL, '101', '+7900', 'Охрана', x'0102')", EmployeeHashId, EmployeeId);
             Exec("INSERT INTO MessageText VALUES (@p0, 'Access granted (0.25)', 'en'), (@p0, 'Доступ разрешён (0.25)', 'ru')", TextId);
-            AddEvent(Granted, EmployeeId, "Петров", KeyId, DivisionId, PositionId, TextId);
+            AddEvent(Granted, EmployeeHashId, "Петров", KeyId, DivisionId, PositionId, TextId);
             AddEvent(Granted, OldEmployeeId, "Сидоров", Guid.NewGuid().ToString().ToUpper());
             AddEvent(Granted, null, "", null);
-            AddEvent(Guid.NewGuid().ToString().ToUpper(), EmployeeId, "Петров", KeyId);
+            AddEvent(Guid.NewGuid().ToString().ToUpper(), EmployeeHashId, "Петров", KeyId);
+            AddEvent(Granted, EmployeeHashId, "Петров", KeyId, text: TextId);
         }
 
         /// <summary>Starts the migration as the console does and waits for MoveComplete.</summary>
@@ -129,6 +131,7 @@ namespace ACSEventsMSSQLToSQLiteMigrator.Tests
         public void FullMigrationFromTheInstallPathInTheRegistry()
         {
             FillVNEvent();
+            Exec("UPDATE Event SET SubjectName = NULL, UserName = NULL WHERE SubSubjectID IS NULL");
             var tempFiles = Directory.GetFiles(Path.GetTempPath(), "tempdb_*.db");
             RegistryTool.SetValue("JalsaNorExecutionPath", _dir);
             try
@@ -154,9 +157,9 @@ namespace ACSEventsMSSQLToSQLiteMigrator.Tests
             var keys = Query(MainFile, "SELECT Id, KeyId, Data FROM [Key] ORDER BY Id");
             Assert.Equal(2, keys.Count);
             Assert.Equal(new object[] { 1L, KeyId, "0001" }, keys[0]);
-            var people = Query(MainFile, "SELECT Id, PersonId, Surname, [Group], GroupId, PositionId, Photo FROM Person ORDER BY Id");
+            var people = Query(MainFile, "SELECT Id, PersonId, Surname, [Group], GroupId, PositionId, Photo, Patronymic FROM Person ORDER BY Id");
             Assert.Equal(3, people.Count);
-            Assert.Equal(new object[] { 1L, EmployeeId, "Петров", "Охрана", DivisionId, PositionId, new byte[] { 1, 2 } }, people[0]);
+            Assert.Equal(new object[] { 1L, EmployeeId, "Петров", "Охрана", DivisionId, PositionId, new byte[] { 1, 2 }, "" }, people[0]);
             Assert.Equal(new object[] { OldEmployeeId, "Сидоров" }, people[1].Skip(1).Take(2));
             Assert.Equal(Guid.Empty.ToString().ToUpper(), people[2][4]);
             var car = Query(MainFile, "SELECT Id FROM Car").Single()[0];
@@ -167,7 +170,8 @@ namespace ACSEventsMSSQLToSQLiteMigrator.Tests
             {
                 new object[] { 1L, 1L, car, 0.25, time, TextId },
                 new object[] { 2L, 2L, car, DBNull.Value, time, Guid.Empty.ToString().ToUpper() },
-                new object[] { 3L, 2L, car, DBNull.Value, time, Guid.Empty.ToString().ToUpper() }
+                new object[] { 3L, 2L, car, DBNull.Value, time, Guid.Empty.ToString().ToUpper() },
+                new object[] { 1L, 1L, car, 0.25, time, TextId }
             }, events);
             Assert.Equal(new[] { new object[] { "en", "Access granted (0.25)" }, new object[] { "ru", "Доступ разрешён (0.25)" } },
                 Query(MainFile, $"SELECT Culture, Text FROM MessageText WHERE Id = '{TextId}' ORDER BY Culture"));
