@@ -113,6 +113,10 @@ namespace Daldenor.Jalsanor.JalsaNorParameters.Tests
             Assert.Null(JalsaNorParams.GetCustomParam("Missing"));
             Assert.True(JalsaNorParams.EnableACSEventsDB);
             Assert.Equal(30, JalsaNorParams.DispatcherReportPeriod);
+            JalsaNorParams.DispatcherReportPeriod = 45;
+            JalsaNorParams.ExternalSystemEmulatorAddresses = "emulator-1|emulator-2";
+            Assert.Equal(45, JalsaNorParams.DispatcherReportPeriod);
+            Assert.Equal("emulator-1|emulator-2", JalsaNorParams.ExternalSystemEmulatorAddresses);
 
             Assert.Equal("True", (string)Param("Debug", "ShowCompressionInfo").Attribute("Value"));
             Assert.Equal("1.5", (string)Param("Debug", "MaxH264Resolution").Attribute("Value"));
