@@ -57,13 +57,14 @@ namespace Daldenor.Jalsanor.PerformanceCounters
             {
                 try
                 {
-                    // A counter that fails to open is skipped, which shifts later indexes; the
-                    // indexer falls back to the null counter only past the end.
+                    // A counter that fails to open is replaced by the null counter, so later
+                    // indexes stay in place.
                     _counters.Add(new PerfCounterWrapper(cd, categoryName, instanceName));
                 }
                 catch (Exception e)
                 {
                     Logger.Warn(e, String.Format("Ошибка при создании счетчика производительности ({0}{1}{2}):", categoryName, cd, instanceName));
+                    _counters.Add(SafeNullCounter);
                 }
             }
         }

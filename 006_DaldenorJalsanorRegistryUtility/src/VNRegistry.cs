@@ -161,11 +161,13 @@ namespace Daldenor.Jalsanor.RegistryUtility
         /// </summary>
         public static IEnumerable<string> GetRegistrySubKeys(string key)
         {
-            RegistryKey result = Registry.LocalMachine.OpenSubKey(key);
-            if (result == null)
-                yield break;
-            foreach (string subKeyName in result.GetSubKeyNames())
-                yield return subKeyName;
+            using (RegistryKey result = Registry.LocalMachine.OpenSubKey(key))
+            {
+                if (result == null)
+                    yield break;
+                foreach (string subKeyName in result.GetSubKeyNames())
+                    yield return subKeyName;
+            }
         }
         /// <summary>
         /// Удаляем весь ключ и его содержимое
@@ -340,9 +342,10 @@ namespace Daldenor.Jalsanor.RegistryUtility
             foreach (string valueName in from.GetValueNames())
             {
                 // The kind is read separately because GetValue alone would lose it, and SetValue
-                // without a kind infers one from the CLR type.
+                // without a kind infers one from the CLR type. An expandable string is copied
+                // unexpanded.
                 RegistryValueKind valueKind = from.GetValueKind(valueName);
-                object value = from.GetValue(valueName);
+                object value = from.GetValue(valueName, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
                 to.SetValue(valueName, value, valueKind);
             }
 #pragma warning restore CA1416 // Validate platform compatibility
