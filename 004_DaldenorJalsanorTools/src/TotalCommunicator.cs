@@ -112,10 +112,11 @@ namespace Daldenor.Jalsanor.Tools
 
                     // Handlers are ordered first by their message type's total time, then by their
                     // own time, so handlers of the busiest message types come first.
-                    var handlersSorted = HandlersLogInfo.OrderByDescending(x => MessagesLogInfo[GetMessageType(x.Key)].LastPeriodInfo.SumElapsedMs).ThenByDescending(x => x.Value.LastPeriodInfo.SumElapsedMs).ToList();
+                    // A message type with no completed send yet sorts as 0.
+                    var handlersSorted = HandlersLogInfo.OrderByDescending(x => MessagesLogInfo.TryGetValue(GetMessageType(x.Key), out var info) ? info.LastPeriodInfo.SumElapsedMs : 0).ThenByDescending(x => x.Value.LastPeriodInfo.SumElapsedMs).ToList();
                     var lastMessagesSorted = MessagesLogInfo.OrderByDescending(x => x.Value.LastPeriodInfo.SumElapsedMs).ToList();
 
-                    var handlersTotalSorted = HandlersLogInfo.OrderByDescending(x => MessagesLogInfo[GetMessageType(x.Key)].TotalPeriodInfo.SumElapsedMs).ThenByDescending(x => x.Value.TotalPeriodInfo.SumElapsedMs).ToList();
+                    var handlersTotalSorted = HandlersLogInfo.OrderByDescending(x => MessagesLogInfo.TryGetValue(GetMessageType(x.Key), out var info) ? info.TotalPeriodInfo.SumElapsedMs : 0).ThenByDescending(x => x.Value.TotalPeriodInfo.SumElapsedMs).ToList();
                     var totalMessagesSorted = MessagesLogInfo.OrderByDescending(x => x.Value.TotalPeriodInfo.SumElapsedMs).ToList();
 
                     sb.AppendLine("Last period handlers info:");
@@ -325,12 +326,13 @@ namespace Daldenor.Jalsanor.Tools
             var concreteHandlerTypes = handlerTypes.Where(a => !a.IsAbstract && !a.ContainsGenericParameters);
             foreach (Type type in concreteHandlerTypes)
             {
-                // GetInterface matches on the interface's simple name, IMessageHandler`1. A type
-                // without that interface gets null here and fails on GetGenericArguments. Each
-                // type needs a public parameterless constructor for Activator.CreateInstance.
-                var messageType = type.GetInterface(handlerInterfaceName).GetGenericArguments()[0];
+                // Interfaces match on their simple name, IMessageHandler`1, and one instance is
+                // registered for each message type it handles. Each type needs a public
+                // parameterless constructor for Activator.CreateInstance.
+                var messageTypes = type.GetInterfaces().Where(x => x.Name == handlerInterfaceName).Select(x => x.GetGenericArguments()[0]);
                 var handler = Activator.CreateInstance(type);
-                registerMethodInfo.MakeGenericMethod(messageType).Invoke(null, new[] { handler });
+                foreach (var messageType in messageTypes)
+                    registerMethodInfo.MakeGenericMethod(messageType).Invoke(null, new[] { handler });
             }
         }
 

@@ -8,7 +8,7 @@ namespace Daldenor.Jalsanor.Tools
 	{
 		public static void WriteAttributeString(this XmlWriter writer, string attributeName, float data)
 		{
-			writer.WriteAttributeString(attributeName, data.ToString("F", CultureInfo.InvariantCulture));
+			writer.WriteAttributeString(attributeName, data.ToString("R", CultureInfo.InvariantCulture));
 		}
 
 		public static void WriteAttributeString(this XmlWriter writer, string attributeName, Guid data)

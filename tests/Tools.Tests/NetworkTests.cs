@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Mail;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -54,6 +56,9 @@ namespace Daldenor.Jalsanor.Tools.Tests
         {
             var settings = Settings(_smtp.Configuration.Port);
             settings.Attachments = string.Empty;
+            settings.Body = null;
+            settings.Password = "p4ss-word";
+            Assert.DoesNotContain(settings.Password, settings.ToString());
 
             var result = Send(new EmailHelper(), settings);
 
@@ -66,9 +71,12 @@ namespace Daldenor.Jalsanor.Tools.Tests
             Assert.Null(mail.Headers["Bcc"]);
         }
 
+        private static Attachment TextAttachment(string text) => new Attachment(new MemoryStream(Encoding.ASCII.GetBytes(text)), text + ".txt");
+
         /// <summary>
         /// Under Mono netDumbster drops the session on a multipart message, so the attachments are
-        /// read from what a plain SMTP listener receives.
+        /// read from what a plain SMTP listener receives. Attachments given as objects go with one
+        /// message, which disposes them.
         /// </summary>
         [Fact]
         public void EmailHelperAttachesFilesByPath()
@@ -79,6 +87,7 @@ namespace Daldenor.Jalsanor.Tools.Tests
             var data = new StringBuilder();
             var sink = Task.Run(() =>
             {
+                for (int mail = 0; mail < 3; mail++)
                 using (var client = listener.AcceptTcpClient())
                 using (var reader = new StreamReader(client.GetStream()))
                 using (var writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\r\n" })
@@ -98,14 +107,24 @@ namespace Daldenor.Jalsanor.Tools.Tests
                 }
             });
 
-            var result = Send(new EmailHelper(), Settings(((IPEndPoint)listener.LocalEndpoint).Port));
-
+            var helper = new EmailHelper();
+            var settings = Settings(((IPEndPoint)listener.LocalEndpoint).Port);
+            helper.CustomAttachmentList.Add(TextAttachment("custom"));
+            var result = Send(helper, settings);
             Assert.True(result.Error == null, result.Error?.ToString());
+
+            settings.Attachments = string.Empty;
+            helper.SetAttachments(new List<Attachment> { TextAttachment("listed") });
+            foreach (var again in new[] { Send(helper, settings), Send(helper, settings) })
+                Assert.True(again.Error == null, again.Error?.ToString());
+
             Assert.True(sink.Wait(TimeSpan.FromSeconds(10)));
             listener.Stop();
             Assert.Contains("filename=" + Path.GetFileName(_attachment), data.ToString());
             Assert.Contains(Convert.ToBase64String(Encoding.ASCII.GetBytes("attached text")), data.ToString());
             Assert.DoesNotContain("file.txt", data.ToString());
+            foreach (var text in new[] { "custom", "listed" })
+                Assert.Contains(Convert.ToBase64String(Encoding.ASCII.GetBytes(text)), data.ToString());
         }
 
         [Fact]

@@ -104,6 +104,9 @@ namespace Daldenor.Jalsanor.Tools.Tests
             var removed = RemoveLimitExpressionVisitor.Convert(limited, out int limit);
             Assert.Equal(2, limit);
             Assert.Equal(expression.ToString(), removed.ToString());
+
+            Assert.Equal(source.Expression, RemoveLimitExpressionVisitor.Convert(source.Take(3).Expression, out int rootLimit));
+            Assert.Equal(3, rootLimit);
         }
 
         [Fact]
@@ -118,6 +121,11 @@ namespace Daldenor.Jalsanor.Tools.Tests
             Assert.True(equalInsensitive.Compile()("abc"));
             Assert.True(containsInsensitive.Compile()("xabcx"));
             Assert.False(containsInsensitive.Compile()("xacbx"));
+
+            var names = new List<string> { "Gate" };
+            Expression<Func<string, bool>> listed = s => names.Contains(s);
+            var listedConverted = (Expression<Func<string, bool>>)CaseInsensitiveReplaceVisitor.Convert(listed);
+            Assert.True(listedConverted.Compile()("Gate"));
         }
 
         private class Camera
@@ -136,6 +144,8 @@ namespace Daldenor.Jalsanor.Tools.Tests
             Assert.True(DropConditionsExpressionVisitor.ContainsKnownConditions(known, cameras.Where(c => c.Id == 7 || c.Id == 8).Expression));
             Assert.False(DropConditionsExpressionVisitor.ContainsKnownConditions(known, cameras.Where(c => c.Name == "x").Expression));
             Assert.False(DropConditionsExpressionVisitor.ContainsKnownConditions(known, cameras.Where(c => c.Id == 7 || c.Name == "x").Expression));
+            Assert.False(DropConditionsExpressionVisitor.ContainsKnownConditions(known, cameras.Where(c => c.Id > 7).Expression));
+            Assert.False(DropConditionsExpressionVisitor.ContainsKnownConditions(known, cameras.Where(c => c.Id != 7).Expression));
 
             var query = cameras.Where(c => c.Id > 1).OrderBy(c => c.Name).Expression;
             Assert.True(MethodFinderExpressionVisitor.Find(query, "OrderBy"));

@@ -41,8 +41,8 @@ namespace Daldenor.Jalsanor.Tools.Tests
                 return item != "stuck";
             }, disposed.Enqueue, "test", LogManager.GetLogger("test"));
 
-            queue.Enqueue("retry");
             queue.Enqueue("bad");
+            queue.Enqueue("retry");
             Assert.True(WaitFor(() => queue.IsEmpty));
             foreach (var item in new[] { "ok", "stuck", "left" })
                 queue.Enqueue(item);
@@ -64,8 +64,8 @@ namespace Daldenor.Jalsanor.Tools.Tests
 
         private class BodyComparer : IEqualityComparer<Schedule>
         {
-            public bool Equals(Schedule x, Schedule y) => x.Body == y.Body;
-            public int GetHashCode(Schedule obj) => obj.Body.GetHashCode();
+            public bool Equals(Schedule x, Schedule y) => StringComparer.OrdinalIgnoreCase.Equals(x.Body, y.Body);
+            public int GetHashCode(Schedule obj) => StringComparer.OrdinalIgnoreCase.GetHashCode(obj.Body);
         }
 
         [Fact]
@@ -77,6 +77,12 @@ namespace Daldenor.Jalsanor.Tools.Tests
             var output = Harmonizer.Harmonize(new HarmonizationInput<int, Schedule>(old, fresh, EqualityComparer<int>.Default, new BodyComparer(), s => s.Id, s => s.Active));
 
             Assert.Equal(new Dictionary<int, int> { { 11, 1 }, { 10, 2 }, { 12, 3 } }, output.NewIdToHarmonizedId);
+
+            // Keyed by body, case-insensitively: "a" is "A", so "B" may not take it.
+            var byBody = Harmonizer.Harmonize(new HarmonizationInput<string, Schedule>(
+                new List<Schedule> { new Schedule { Body = "A" } }, new List<Schedule> { new Schedule { Body = "a" }, new Schedule { Body = "B" } },
+                StringComparer.OrdinalIgnoreCase, new BodyComparer(), s => s.Body, s => s.Active));
+            Assert.Equal(new Dictionary<string, string> { { "B", "B" } }, byBody.NewIdToHarmonizedId);
         }
 
         [Fact]
@@ -124,16 +130,38 @@ namespace Daldenor.Jalsanor.Tools.Tests
             public void HandleMessage(Door message) => Count++;
         }
 
+        public class Smoke { }
+
+        public class Heat { }
+
+        public class SensorHandler : IMessageHandler<Smoke>, IMessageHandler<Heat>
+        {
+            public static int Count;
+            public void HandleMessage(Smoke message) => Count++;
+            public void HandleMessage(Heat message) => Count++;
+        }
+
+        public class BrokenHandler : IMessageHandler<Smoke>, IMessageHandler<Heat>
+        {
+            public void HandleMessage(Smoke message) => throw new InvalidOperationException("broken");
+            public void HandleMessage(Heat message) => throw new InvalidOperationException("broken");
+        }
+
         [Fact]
         public void TotalCommunicatorDeliversAndLogs()
         {
             var memory = new MemoryTarget { Layout = "${message}" };
             var config = new LoggingConfiguration();
             config.AddRule(LogLevel.Info, LogLevel.Fatal, memory, "TotalCommunicator");
+
+            // Handlers of two message types, whose sends a later handler aborts.
+            TotalCommunicator.RegisterMessageHandlers(new[] { typeof(SensorHandler), typeof(BrokenHandler), typeof(DoorHandler), typeof(IMessageHandler<Door>) });
+            Assert.Throws<InvalidOperationException>(() => TotalCommunicator.SendMessage(new Heat()));
+            Assert.Throws<InvalidOperationException>(() => TotalCommunicator.SendMessage(new Smoke()));
+            Assert.Equal(2, SensorHandler.Count);
             LogManager.Configuration = config;
 
             TotalCommunicator.RegisterHandler(new AlarmHandler());
-            TotalCommunicator.RegisterMessageHandlers(new[] { typeof(DoorHandler), typeof(IMessageHandler<Door>) });
             TotalCommunicator.SendMessage(new Alarm { Text = "fire" });
             TotalCommunicator.SendMessageDynamic(new Alarm { Text = "smoke" });
             TotalCommunicator.SendMessageOnCondition(new Door { ConditionToSend = false });
@@ -174,6 +202,7 @@ namespace Daldenor.Jalsanor.Tools.Tests
             {
                 writer.WriteStartElement("Camera");
                 writer.WriteAttributeString("Scale", 1.5f);
+                writer.WriteAttributeString("Gain", 0.125f);
                 writer.WriteAttributeString("Id", guid);
                 writer.WriteAttributeString("Port", "8080");
                 writer.WriteAttributeString("Bad", "x");
@@ -183,8 +212,9 @@ namespace Daldenor.Jalsanor.Tools.Tests
             using (var reader = XmlReader.Create(new StringReader(text.ToString())))
             {
                 reader.MoveToContent();
-                Assert.Equal("1.50", reader.GetAttribute("Scale"));
+                Assert.Equal("1.5", reader.GetAttribute("Scale"));
                 Assert.Equal(1.5f, reader.ReadAttributeAsFloat("Scale"));
+                Assert.Equal(0.125f, reader.ReadAttributeAsFloat("Gain"));
                 Assert.Equal(guid, reader.ReadAttributeAsGuid("Id"));
                 Assert.Equal(8080, reader.ReadAttributeAsInt("Port"));
                 Assert.Equal("8080", reader.ReadAttributeAsString("Port"));
@@ -211,6 +241,14 @@ namespace Daldenor.Jalsanor.Tools.Tests
             public SerializableDictionary<string, int> Limits;
             public Settings Child;
             public string Secret;
+        }
+
+        public class Camera
+        {
+            public string Name { get; set; }
+            public string Title => "Camera " + Name;
+            public int this[int channel] => channel;
+            public SerializableDictionary<string, Settings> Views;
         }
 
         private class SkipSecret : ISerializationContext
@@ -244,6 +282,11 @@ namespace Daldenor.Jalsanor.Tools.Tests
             Assert.Equal(source.Limits, copy.Limits);
             Assert.Equal(1, copy.Child.Number);
             Assert.Null(copy.Child.Tags);
+
+            var camera = new Camera { Name = "Gate", Views = new SerializableDictionary<string, Settings> { { "none", null }, { "main", new Settings { Number = 2 } } } };
+            var cameraCopy = (Camera)new XElementSerializer().Deserialize(XElement.Parse(new XElementSerializer().Serialize(camera).ToString()));
+            Assert.Equal("Gate", cameraCopy.Name);
+            Assert.Equal(2, cameraCopy.Views.Single().Value.Number);
         }
     }
 }

@@ -73,8 +73,7 @@ namespace Daldenor.Jalsanor.Tools.Network
                               .Select(attachment => new Attachment(attachment, GetContentType(attachment))));
                     return list;
                 }
-                // The explicit list object itself is returned, so the message that is sent shares
-                // these attachments, and disposing the message disposes them.
+                // The explicit list goes with the next message alone, which disposes it.
                 return _explicitAttachments;
             }
         }
@@ -127,13 +126,13 @@ namespace Daldenor.Jalsanor.Tools.Network
 
         protected bool IsBodyHtml
         {
-            // The match is case-insensitive and ignores trailing whitespace. A null Body throws
-            // here.
-            get { return Body.TrimEnd().EndsWith("</html>", true, null);}
+            // The match is case-insensitive and ignores trailing whitespace. A null Body is plain
+            // text.
+            get { return Body?.TrimEnd().EndsWith("</html>", true, null) ?? false;}
         }
         protected string PrepareBody()
         {
-            return Body;
+            return Body ?? string.Empty;
         }
 
         protected bool IsLoginSet { get { return !string.IsNullOrWhiteSpace(Login); } }
@@ -297,9 +296,11 @@ namespace Daldenor.Jalsanor.Tools.Network
             foreach (var attachment in AttachmentList)
                 mailMessage.Attachments.Add(attachment);
             // CustomAttachmentList is added on top of the configured attachments and is disposed
-            // with the message.
+            // with the message, so both lists are handed to this message alone.
             foreach (var attachment in CustomAttachmentList)
                 mailMessage.Attachments.Add(attachment);
+            _explicitAttachments = new List<Attachment>();
+            CustomAttachmentList = new List<Attachment>();
             mailMessage.From = FromMailAddress;
             mailMessage.Sender = FromMailAddress;
             return mailMessage;

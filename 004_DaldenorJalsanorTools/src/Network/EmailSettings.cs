@@ -25,12 +25,12 @@ namespace Daldenor.Jalsanor.Tools.Network
             var attachments = files?.ToArray() ?? Array.Empty<string>(); ;
             return !attachments.Any() 
                 ? string.Empty 
-                : attachments.Aggregate(string.Empty, (s, s1) => s + ";" + s1);
+                : string.Join(";", attachments);
         }
 
         public override string ToString()
         {
-            return $"Server {Host}:{Port},Login {Login} Password {Password},  Email from {From} to {To}, Subject {Subject}";
+            return $"Server {Host}:{Port},Login {Login} Password ***,  Email from {From} to {To}, Subject {Subject}";
         }
     }
 }

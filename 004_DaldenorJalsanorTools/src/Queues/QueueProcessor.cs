@@ -146,12 +146,13 @@ namespace Daldenor.Jalsanor.Tools.Queues
                 catch (Exception ex)
                 {
                     // An exception from the callback drops the head item so that one bad item
-                    // cannot fail forever.
+                    // cannot fail forever; the event is set again for the items behind it.
                     _log.Error(ex, $"{nameof(QueueProcessor<T>)} Name='{Name}'. Возникла ошибка при обработке очереди.");
                     //Вдруг очередь не смогла удалить сам объект - удалим его здесь
                     try
                     {
                         _inputQueue.TryDequeue(out var item);
+                        _manualResetEventSource.Set();
                     }
                     catch (Exception ex2)
                     {

@@ -11,7 +11,7 @@ namespace Daldenor.Jalsanor.Tools.ScheduleHarmonization
     {
         public static HarmonizationOutput<TKey> Harmonize<TKey, TValue>(HarmonizationInput<TKey, TValue> input)
         {
-            var result = new Dictionary<TKey, TValue>();
+            var result = new Dictionary<TKey, TValue>(input.KeyComparer);
             var remapping = new Dictionary<TKey, TKey>();
 
             // ToDictionary throws on duplicate keys, so both lists must have keys unique under
@@ -59,7 +59,7 @@ namespace Daldenor.Jalsanor.Tools.ScheduleHarmonization
                     // loop; the cost is quadratic in list size.
                     var activeElements = oldElements
                         .Select(x => x.Key)
-                        .Union(input.NewElements.Select(input.GetKey))
+                        .Union(input.NewElements.Select(input.GetKey), input.KeyComparer)
                         .Where(x => !result.ContainsKey(x))
                         .ToList();
 

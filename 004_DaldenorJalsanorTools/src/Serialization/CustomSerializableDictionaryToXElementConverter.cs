@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Xml.Linq;
 
 namespace Daldenor.Jalsanor.Tools.Serialization
@@ -13,7 +14,8 @@ namespace Daldenor.Jalsanor.Tools.Serialization
 
 		public override void ConvertStraight(SerializableDictionary<TKey, TValue> dict, XElement element, IXElementSerializer serializer)
 		{
-			foreach (var kvp in dict)
+			// A null value is left out, as ConvertBackward skips it anyway.
+			foreach (var kvp in dict.Where(x => x.Value != null))
 			{
 				var item = new XElement(Item);
 

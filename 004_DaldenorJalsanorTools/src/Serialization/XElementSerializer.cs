@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Xml.Linq;
 
 namespace Daldenor.Jalsanor.Tools.Serialization
@@ -342,8 +343,10 @@ namespace Daldenor.Jalsanor.Tools.Serialization
 			var field = member as FieldInfo;
 			field?.SetValue(obj, memberValue);
 
+			// A property without a setter, such as a computed one, is left as it is.
 			var property = member as PropertyInfo;
-			property?.SetValue(obj, memberValue);
+			if (property?.CanWrite == true)
+				property.SetValue(obj, memberValue);
 		}
 
 		private IEnumerable<MemberInfo> GetOwnMembers(object obj)
@@ -369,12 +372,16 @@ namespace Daldenor.Jalsanor.Tools.Serialization
 
 		private static IEnumerable<PropertyInfo> GetOwnProperties(object obj)
 		{
-			return obj.GetType().GetProperties(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+			// Indexers take arguments and are not serialized.
+			return obj.GetType().GetProperties(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
+				.Where(x => x.GetIndexParameters().Length == 0);
 		}
 
 		private static IEnumerable<FieldInfo> GetOwnFields(object obj)
 		{
-			return obj.GetType().GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+			// Compiler-generated backing fields are left out; their properties stand for them.
+			return obj.GetType().GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
+				.Where(x => !x.IsDefined(typeof(CompilerGeneratedAttribute), false));
 		}
 
 		#endregion

@@ -57,10 +57,17 @@ namespace Daldenor.Jalsanor.Tools.Timers
 	                                "'. Возникла ошибка в работе таймера", ex);
 	        }
 
-	        // перезапускам - если объект уже не был заDispose-ен
+	        // перезапускам - если объект уже не был заDispose-ен. A Dispose between the check and
+	        // Change makes Change throw; the timer then stays stopped, as Dispose meant.
 	        if (!_isDisposed)
 	        {
-	            _timer.Change(_period, Timeout.Infinite);
+	            try
+	            {
+	                _timer.Change(_period, Timeout.Infinite);
+	            }
+	            catch (ObjectDisposedException)
+	            {
+	            }
 	        }
 	    }
 

@@ -212,13 +212,16 @@ namespace Daldenor.Jalsanor.Tools.QueryableExpressions.Aggregator
             }
             LogExpressions($"==in==================== {expression}");
 
-            // This check and the reset run outside the lock, unlike in Calculate.
-            if (IsNewExpression(expression))
+            // This check and the reset run under the lock, as in Calculate.
+            lock (_union)
             {
-                LogExpressions("==in==================== is new expressions");
-                IsDirtyData = true;
-                _expression = ExpressionCoreConverter.GetExpression(EmptyQuery, expression);
-                _sources.ForEach(s => s.SetDataConverter(expression, ExpressionSourcesConverter));
+                if (IsNewExpression(expression))
+                {
+                    LogExpressions("==in==================== is new expressions");
+                    IsDirtyData = true;
+                    _expression = ExpressionCoreConverter.GetExpression(EmptyQuery, expression);
+                    _sources.ForEach(s => s.SetDataConverter(expression, ExpressionSourcesConverter));
+                }
             }
 
             lock (_union)

@@ -49,14 +49,14 @@ namespace Daldenor.Jalsanor.Tools.QueryableExpressions.Parsers
                 {
                     // For s.Contains(x) the instance s and argument x are both lowered and the
                     // string overload is called again; a call without an instance, such as
-                    // Enumerable.Contains, is left as it is.
+                    // Enumerable.Contains, or on a list, such as List.Contains, is left as it is.
                     var argument = node.Arguments[0];
 
-                    var toLowerLeft = Expression.Call(argument, ToLowerMethodName, new Type[0]);
-                    var toLowerRight = Expression.Call(node.Object, ToLowerMethodName, new Type[0]);
-
-                    if (toLowerRight.Type == typeof(string))
+                    if (node.Object.Type == typeof(string) && argument.Type == typeof(string))
                     {
+                        var toLowerLeft = Expression.Call(argument, ToLowerMethodName, new Type[0]);
+                        var toLowerRight = Expression.Call(node.Object, ToLowerMethodName, new Type[0]);
+
                         // Lookup by name with one string parameter, so only the single-argument
                         // overloads are rebuilt.
                         var method = typeof(string).GetMethod(name, new[] { typeof(string) });

@@ -115,9 +115,9 @@ namespace Daldenor.Jalsanor.Tools.QueryableExpressions.Parsers
         {
             Condition condition = null;
 
-            // The member must be on the left and the constant on the right; 5 == x.A is not
-            // recognised.
-            if ((binaryExpreession != null) && (binaryExpreession.Type == typeof(bool)))
+            // Only equality counts. The member must be on the left and the constant on the right;
+            // 5 == x.A is not recognised.
+            if ((binaryExpreession != null) && (binaryExpreession.NodeType == ExpressionType.Equal))
             {
                 var memberExpression = binaryExpreession.Left as MemberExpression;
                 var constantExpresion = binaryExpreession.Right as ConstantExpression;

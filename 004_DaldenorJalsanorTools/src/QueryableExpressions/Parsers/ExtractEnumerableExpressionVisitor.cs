@@ -39,8 +39,8 @@ namespace Daldenor.Jalsanor.Tools.QueryableExpressions.Parsers
 
         private Expression ExptractMethod(MethodCallExpression node)
         {
-            // A call with no arguments is kept as it is.
-            return node.Arguments.FirstOrDefault() ?? node;
+            // The first argument is visited in turn; a call with no arguments is kept as it is.
+            return Visit(node.Arguments.FirstOrDefault()) ?? node;
         }
     }
 }

@@ -37,7 +37,7 @@ namespace Daldenor.Jalsanor.Tools.QueryableExpressions.Parsers
             {
                 _allreadyFind = true;
                 // The count must be a constant int; a Take with a computed count throws here.
-                Limit = (int)node.Arguments.OfType<ConstantExpression>().First().Value;
+                Limit = (int)((ConstantExpression)node.Arguments[1]).Value;
                 return Visit(node.Arguments.FirstOrDefault());
             }
 
