@@ -239,13 +239,13 @@ namespace Daldenor.Jalsanor.RegistryUtility
         {
             using (RegistryKey hklm64 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
             {
-                using (RegistryKey daldenorPath = hklm64.OpenSubKey(VNRegistry.JalsaNorPath))
+                using (RegistryKey jalsaNorKey = hklm64.OpenSubKey(VNRegistry.JalsaNorPath))
                 {
                     // Reads the value twice. A change between the two reads can return null after
                     // the check passed.
-                    if (daldenorPath?.GetValue(key) != null)
+                    if (jalsaNorKey?.GetValue(key) != null)
                     {
-                        return daldenorPath.GetValue(key);
+                        return jalsaNorKey.GetValue(key);
                     }
                 }
             }
@@ -253,9 +253,9 @@ namespace Daldenor.Jalsanor.RegistryUtility
             //Если предыдущий вариант не сработал, пробуем найти в Wow6432Node
             using (RegistryKey hklm32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
             {
-                using (RegistryKey daldenorPath = hklm32.OpenSubKey(VNRegistry.JalsaNorPath))
+                using (RegistryKey jalsaNorKey = hklm32.OpenSubKey(VNRegistry.JalsaNorPath))
                 {
-                    return daldenorPath?.GetValue(key);
+                    return jalsaNorKey?.GetValue(key);
                 }
             }
         }
@@ -302,17 +302,17 @@ namespace Daldenor.Jalsanor.RegistryUtility
         public static void CopyFromWow6432Node(string keyName)
         {
 #pragma warning disable CA1416 // Validate platform compatibility
-            using (RegistryKey hkml32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
+            using (RegistryKey hklm32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
             {
-                using (RegistryKey daldenor = hkml32.OpenSubKey(keyName))
+                using (RegistryKey sourceKey = hklm32.OpenSubKey(keyName))
                 {
-                    if (daldenor != null)
+                    if (sourceKey != null)
                     {
                         // Created only after the 32-bit source is found, so a missing source
                         // leaves the target untouched.
-                        using (RegistryKey jalsanor = GetOrCreateRegistryKey(keyName, true))
+                        using (RegistryKey targetKey = GetOrCreateRegistryKey(keyName, true))
                         {
-                            CopyKey(daldenor, jalsanor);
+                            CopyKey(sourceKey, targetKey);
                         }
                     }
                 }
