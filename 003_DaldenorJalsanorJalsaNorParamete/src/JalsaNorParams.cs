@@ -77,7 +77,7 @@ namespace Daldenor.Jalsanor.JalsaNorParameters
             {
                 // The enum is passed boxed, so the store decides how it is written. The getter
                 // reads it back by name or number, ignoring case.
-                FileStore.SetParameter(BehaviourParams.CoreAutoStart.ToString(), (object)value);
+                FileStore.SetParameter(BehaviourParams.CoreAutoStart.ToString(), value);
             }
         }
 
@@ -232,16 +232,8 @@ namespace Daldenor.Jalsanor.JalsaNorParameters
 
         public static string SqlPassCode
         {
-            get
-            {
-                var codePass = GetBehaviourStringParameter(BehaviourParams.SqlPassCode);
-                return codePass;
-            }
-            set
-            {
-                var passCode = value;
-                FileStore.SetParameter(BehaviourParams.SqlPassCode.ToString(), passCode);
-            }
+            get { return GetBehaviourStringParameter(BehaviourParams.SqlPassCode); }
+            set { FileStore.SetParameter(BehaviourParams.SqlPassCode.ToString(), value); }
         }
 
         public static string SuperAdminSqlPassword
@@ -273,8 +265,7 @@ namespace Daldenor.Jalsanor.JalsaNorParameters
                 FileStore.SetParameter(BehaviourParams.PageFilePath.ToString(), value);
                 // PageFileName is read at this moment, so it must be set before PageFilePath.
                 // Changing PageFileName later does not rewrite the registry entry.
-                var fn = Path.Combine(value, PageFileName);
-                RegistryStore.SetParameter(BehaviourParams.PageFilePath.ToString(), fn);
+                RegistryStore.SetParameter(BehaviourParams.PageFilePath.ToString(), Path.Combine(value, PageFileName));
             }
         }
 
@@ -642,20 +633,11 @@ namespace Daldenor.Jalsanor.JalsaNorParameters
             if (param?.IsRequired ?? false)
             {
                 var behaviourParamValueStr = FileStore.GetParameter(parameter.ToString());
-                if (behaviourParamValueStr == null)
+                if (behaviourParamValueStr == null && param.DefaultValue != null)
                 {
-                    var p = EnumHelper.GetAttribute<BehaviourParamsAttribute, BehaviourParams>(parameter);
-                    if (p != null)
-                    {
-                        var value = p.DefaultValue;
-                        if (value != null)
-                        {
-                            // The description from the attribute is passed along with the value so
-                            // the store can record it next to the entry.
-                            FileStore.UpdateParameter(parameter.ToString(), value, param.Description);
-
-                        }
-                    }
+                    // The description from the attribute is passed along with the value so the
+                    // store can record it next to the entry.
+                    FileStore.UpdateParameter(parameter.ToString(), param.DefaultValue, param.Description);
                 }
             }
         }
@@ -931,11 +913,11 @@ namespace Daldenor.Jalsanor.JalsaNorParameters
         /// </summary>
         public static bool GetDebugBoolParameter(DebugParams parameter)
         {
-            var behaviourParamValueStr = FileStore.GetDebugParameter(parameter.ToString());
+            var debugParamValueStr = FileStore.GetDebugParameter(parameter.ToString());
             bool result = false;
 
-            if (string.IsNullOrEmpty(behaviourParamValueStr)
-                || !bool.TryParse(behaviourParamValueStr, out result))
+            if (string.IsNullOrEmpty(debugParamValueStr)
+                || !bool.TryParse(debugParamValueStr, out result))
             {
                 var param = EnumHelper.GetAttribute<BehaviourParamsAttribute, DebugParams>(parameter);
                 if (param != null)
@@ -957,13 +939,13 @@ namespace Daldenor.Jalsanor.JalsaNorParameters
 
         public static int GetDebugIntParameter(DebugParams parameter)
         {
-            var behaviourParamValueStr = FileStore.GetDebugParameter(parameter.ToString());
+            var debugParamValueStr = FileStore.GetDebugParameter(parameter.ToString());
             int result = 0;
 
             // Same parsing rules as the integer behaviour getter, but the value is read from the
             // debug section.
-            if (string.IsNullOrEmpty(behaviourParamValueStr)
-                || !int.TryParse(behaviourParamValueStr, out result))
+            if (string.IsNullOrEmpty(debugParamValueStr)
+                || !int.TryParse(debugParamValueStr, out result))
             {
                 var param = EnumHelper.GetAttribute<BehaviourParamsAttribute, DebugParams>(parameter);
                 if (param != null)
@@ -979,29 +961,29 @@ namespace Daldenor.Jalsanor.JalsaNorParameters
 
         public static string GetDebugStringParameter(DebugParams parameter)
         {
-            var behaviourParamValueStr = FileStore.GetDebugParameter(parameter.ToString());
+            var debugParamValueStr = FileStore.GetDebugParameter(parameter.ToString());
 
             // Only null takes the default. An empty string is returned as stored.
-            if (behaviourParamValueStr == null)
+            if (debugParamValueStr == null)
             {
                 var param = EnumHelper.GetAttribute<BehaviourParamsAttribute, DebugParams>(parameter);
                 if (param != null)
                 {
-                    behaviourParamValueStr = (string)param.DefaultValue;
+                    debugParamValueStr = (string)param.DefaultValue;
                 }
             }
 
-            return behaviourParamValueStr;
+            return debugParamValueStr;
         }
 
         public static double GetDebugDoubleParameter(DebugParams parameter)
         {
-            var behaviourParamValueStr = FileStore.GetDebugParameter(parameter.ToString());
+            var debugParamValueStr = FileStore.GetDebugParameter(parameter.ToString());
             double result = 0;
 
             // Invariant culture with NumberStyles.Any, so "1.5" gives 1.5 and "1,5" gives 15.
-            if (string.IsNullOrEmpty(behaviourParamValueStr)
-                || !double.TryParse(behaviourParamValueStr, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out result))
+            if (string.IsNullOrEmpty(debugParamValueStr)
+                || !double.TryParse(debugParamValueStr, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out result))
             {
                 var param = EnumHelper.GetAttribute<BehaviourParamsAttribute, DebugParams>(parameter);
                 if (param != null)
