@@ -64,7 +64,7 @@ namespace Daldenor.Jalsanor.Tools
             public GlobalLogInfo()
             {
                 // Min starts at Int64.MaxValue so the first Math.Min takes the first sample. Log
-                // prints 0 instead while CallsColunt is 0.
+                // prints 0 instead while CallsCount is 0.
                 LastPeriodInfo = new HandlerDebugInfo { MinElapsedMs = Int64.MaxValue };
                 TotalPeriodInfo = new HandlerDebugInfo { MinElapsedMs = Int64.MaxValue };
             }
@@ -80,7 +80,7 @@ namespace Daldenor.Jalsanor.Tools
             public Int64 MaxElapsedMs { get; set; }
             public Int64 AvgElapsedMs { get; set; }
             public Int64 SumElapsedMs { get; set; }
-            public Int64 CallsColunt { get; set; }
+            public Int64 CallsCount { get; set; }
 
         }
 
@@ -128,7 +128,7 @@ namespace Daldenor.Jalsanor.Tools
                         sb.Append(">");
                         sb.Append(pair.Key.GetType().FullName);
                         sb.Append("\tMinElapsedTime:\t");
-                        sb.Append((pair.Value.LastPeriodInfo.CallsColunt == 0) ? 0 : pair.Value.LastPeriodInfo.MinElapsedMs);
+                        sb.Append((pair.Value.LastPeriodInfo.CallsCount == 0) ? 0 : pair.Value.LastPeriodInfo.MinElapsedMs);
                         sb.Append("\tms\t");
                         sb.Append("AvgElapsedTime:\t");
                         sb.Append(pair.Value.LastPeriodInfo.AvgElapsedMs);
@@ -140,7 +140,7 @@ namespace Daldenor.Jalsanor.Tools
                         sb.Append(pair.Value.LastPeriodInfo.SumElapsedMs);
                         sb.Append("\tms\t");
                         sb.Append("CallsCount:\t");
-                        sb.Append(pair.Value.LastPeriodInfo.CallsColunt);
+                        sb.Append(pair.Value.LastPeriodInfo.CallsCount);
                         sb.Append("\n");
                     }
 
@@ -149,7 +149,7 @@ namespace Daldenor.Jalsanor.Tools
                     {
                         sb.Append(pair.Key.FullName);
                         sb.Append("\tMinElapsedTime:\t");
-                        sb.Append((pair.Value.LastPeriodInfo.CallsColunt == 0) ? 0 : pair.Value.LastPeriodInfo.MinElapsedMs);
+                        sb.Append((pair.Value.LastPeriodInfo.CallsCount == 0) ? 0 : pair.Value.LastPeriodInfo.MinElapsedMs);
                         sb.Append("\tms\t");
                         sb.Append("AvgElapsedTime:\t");
                         sb.Append(pair.Value.LastPeriodInfo.AvgElapsedMs);
@@ -161,7 +161,7 @@ namespace Daldenor.Jalsanor.Tools
                         sb.Append(pair.Value.LastPeriodInfo.SumElapsedMs);
                         sb.Append("\tms\t");
                         sb.Append("CallsCount:\t");
-                        sb.Append(pair.Value.LastPeriodInfo.CallsColunt);
+                        sb.Append(pair.Value.LastPeriodInfo.CallsCount);
                         sb.Append("\n");
                     }
 
@@ -175,7 +175,7 @@ namespace Daldenor.Jalsanor.Tools
                         sb.Append(">");
                         sb.Append(pair.Key.GetType().FullName);
                         sb.Append("\tMinElapsedTime:\t");
-                        sb.Append((pair.Value.TotalPeriodInfo.CallsColunt == 0) ? 0 : pair.Value.TotalPeriodInfo.MinElapsedMs);
+                        sb.Append((pair.Value.TotalPeriodInfo.CallsCount == 0) ? 0 : pair.Value.TotalPeriodInfo.MinElapsedMs);
                         sb.Append("\tms\t");
                         sb.Append("AvgElapsedTime:\t");
                         sb.Append(pair.Value.TotalPeriodInfo.AvgElapsedMs);
@@ -187,7 +187,7 @@ namespace Daldenor.Jalsanor.Tools
                         sb.Append(pair.Value.TotalPeriodInfo.SumElapsedMs);
                         sb.Append("\tms\t");
                         sb.Append("CallsCount:\t");
-                        sb.Append(pair.Value.TotalPeriodInfo.CallsColunt);
+                        sb.Append(pair.Value.TotalPeriodInfo.CallsCount);
                         sb.Append("\n");
                     }
 
@@ -196,7 +196,7 @@ namespace Daldenor.Jalsanor.Tools
                     {
                         sb.Append(pair.Key.FullName);
                         sb.Append("\tMinElapsedTime:\t");
-                        sb.Append((pair.Value.TotalPeriodInfo.CallsColunt == 0) ? 0 : pair.Value.TotalPeriodInfo.MinElapsedMs);
+                        sb.Append((pair.Value.TotalPeriodInfo.CallsCount == 0) ? 0 : pair.Value.TotalPeriodInfo.MinElapsedMs);
                         sb.Append("\tms\t");
                         sb.Append("AvgElapsedTime:\t");
                         sb.Append(pair.Value.TotalPeriodInfo.AvgElapsedMs);
@@ -208,7 +208,7 @@ namespace Daldenor.Jalsanor.Tools
                         sb.Append(pair.Value.TotalPeriodInfo.SumElapsedMs);
                         sb.Append("\tms\t");
                         sb.Append("CallsCount:\t");
-                        sb.Append(pair.Value.TotalPeriodInfo.CallsColunt);
+                        sb.Append(pair.Value.TotalPeriodInfo.CallsCount);
                         sb.Append("\n");
                     }
 
@@ -228,7 +228,7 @@ namespace Daldenor.Jalsanor.Tools
                     logInfo.LastPeriodInfo.AvgElapsedMs = 0;
                     logInfo.LastPeriodInfo.MaxElapsedMs = 0;
                     logInfo.LastPeriodInfo.SumElapsedMs = 0;
-                    logInfo.LastPeriodInfo.CallsColunt = 0;
+                    logInfo.LastPeriodInfo.CallsCount = 0;
 
                 }
 
@@ -238,7 +238,7 @@ namespace Daldenor.Jalsanor.Tools
                     logInfo.LastPeriodInfo.AvgElapsedMs = 0;
                     logInfo.LastPeriodInfo.MaxElapsedMs = 0;
                     logInfo.LastPeriodInfo.SumElapsedMs = 0;
-                    logInfo.LastPeriodInfo.CallsColunt = 0;
+                    logInfo.LastPeriodInfo.CallsCount = 0;
 
                 }
             }
@@ -250,14 +250,14 @@ namespace Daldenor.Jalsanor.Tools
             logInfo.LastPeriodInfo.MaxElapsedMs = Math.Max(logInfo.LastPeriodInfo.MaxElapsedMs, elapsedMilliseconds);
             // The average is computed before Sum and Count are updated, using integer division.
             // For example, with sum 10, count 2 and a new sample of 5, the average is 15 / 3 = 5.
-            logInfo.LastPeriodInfo.AvgElapsedMs = (logInfo.LastPeriodInfo.SumElapsedMs + elapsedMilliseconds) / (logInfo.LastPeriodInfo.CallsColunt + 1);
+            logInfo.LastPeriodInfo.AvgElapsedMs = (logInfo.LastPeriodInfo.SumElapsedMs + elapsedMilliseconds) / (logInfo.LastPeriodInfo.CallsCount + 1);
             logInfo.LastPeriodInfo.SumElapsedMs = logInfo.LastPeriodInfo.SumElapsedMs + elapsedMilliseconds;
-            logInfo.LastPeriodInfo.CallsColunt = logInfo.LastPeriodInfo.CallsColunt + 1;
+            logInfo.LastPeriodInfo.CallsCount = logInfo.LastPeriodInfo.CallsCount + 1;
             logInfo.TotalPeriodInfo.MinElapsedMs = Math.Min(logInfo.TotalPeriodInfo.MinElapsedMs, elapsedMilliseconds);
             logInfo.TotalPeriodInfo.MaxElapsedMs = Math.Max(logInfo.TotalPeriodInfo.MaxElapsedMs, elapsedMilliseconds);
-            logInfo.TotalPeriodInfo.AvgElapsedMs = (logInfo.TotalPeriodInfo.SumElapsedMs + elapsedMilliseconds) / (logInfo.TotalPeriodInfo.CallsColunt + 1);
+            logInfo.TotalPeriodInfo.AvgElapsedMs = (logInfo.TotalPeriodInfo.SumElapsedMs + elapsedMilliseconds) / (logInfo.TotalPeriodInfo.CallsCount + 1);
             logInfo.TotalPeriodInfo.SumElapsedMs = logInfo.TotalPeriodInfo.SumElapsedMs + elapsedMilliseconds;
-            logInfo.TotalPeriodInfo.CallsColunt = logInfo.TotalPeriodInfo.CallsColunt + 1;
+            logInfo.TotalPeriodInfo.CallsCount = logInfo.TotalPeriodInfo.CallsCount + 1;
         }
 
         public static void SendMessage<TMessage>(TMessage data)

@@ -86,16 +86,16 @@ namespace Daldenor.Jalsanor.Tools.QueryableExpressions.Parsers
             return false;
         }
 
-        private static IEnumerable<Condition> ToCompareExpressionConditions(BinaryExpression binaryExpreession)
+        private static IEnumerable<Condition> ToCompareExpressionConditions(BinaryExpression binaryExpression)
         {
-            if (binaryExpreession != null)
+            if (binaryExpression != null)
             {
-                if (binaryExpreession.NodeType == ExpressionType.AndAlso)
+                if (binaryExpression.NodeType == ExpressionType.AndAlso)
                 {
-                    var left = ToCompareExpressionConditions(binaryExpreession.Left as BinaryExpression);
+                    var left = ToCompareExpressionConditions(binaryExpression.Left as BinaryExpression);
                     if (left != null)
                     {
-                        var right = ToCompareExpressionConditions(binaryExpreession.Right as BinaryExpression);
+                        var right = ToCompareExpressionConditions(binaryExpression.Right as BinaryExpression);
                         // Union drops repeated member names, so a == 1 && a == 2 becomes one
                         // condition.
                         return right != null ? left.Union(right) : null;
@@ -103,7 +103,7 @@ namespace Daldenor.Jalsanor.Tools.QueryableExpressions.Parsers
                 }
                 else
                 {
-                    var condition = ToCompareExpressionCondition(binaryExpreession);
+                    var condition = ToCompareExpressionCondition(binaryExpression);
                     return condition != null ? new[] { condition } : null;
                 }
             }
@@ -111,21 +111,21 @@ namespace Daldenor.Jalsanor.Tools.QueryableExpressions.Parsers
             return null;
         }
 
-        private static Condition ToCompareExpressionCondition(BinaryExpression binaryExpreession)
+        private static Condition ToCompareExpressionCondition(BinaryExpression binaryExpression)
         {
             Condition condition = null;
 
             // Only equality counts. The member must be on the left and the constant on the right;
             // 5 == x.A is not recognised.
-            if ((binaryExpreession != null) && (binaryExpreession.NodeType == ExpressionType.Equal))
+            if ((binaryExpression != null) && (binaryExpression.NodeType == ExpressionType.Equal))
             {
-                var memberExpression = binaryExpreession.Left as MemberExpression;
-                var constantExpresion = binaryExpreession.Right as ConstantExpression;
+                var memberExpression = binaryExpression.Left as MemberExpression;
+                var constantExpression = binaryExpression.Right as ConstantExpression;
 
-                if ((constantExpresion != null) && (memberExpression != null))
+                if ((constantExpression != null) && (memberExpression != null))
                 {
-                    var type = constantExpresion.Type;
-                    var value = constantExpresion.Value;
+                    var type = constantExpression.Type;
+                    var value = constantExpression.Value;
 
                     condition = new Condition(memberExpression.Member.Name, value, type);
                 }

@@ -13,7 +13,7 @@ namespace Daldenor.Jalsanor.Tools.QueryableExpressions.Parsers
     {
         private readonly Type _findType = typeof(IEnumerable<T>);
 
-        private bool _isFounded;
+        private bool _isFound;
 
         public static Expression Convert(Expression expression)
         {
@@ -27,17 +27,17 @@ namespace Daldenor.Jalsanor.Tools.QueryableExpressions.Parsers
         protected override Expression VisitMethodCall(MethodCallExpression node)
         {
             // The flag stays set, so once a matching call is found every inner call is kept.
-            _isFounded |= _findType.IsAssignableFrom(node.Type);
+            _isFound |= _findType.IsAssignableFrom(node.Type);
 
-            if (!_isFounded)
+            if (!_isFound)
             {
-                return ExptractMethod(node);
+                return ExtractMethod(node);
             }
 
             return base.VisitMethodCall(node);
         }
 
-        private Expression ExptractMethod(MethodCallExpression node)
+        private Expression ExtractMethod(MethodCallExpression node)
         {
             // The first argument is visited in turn; a call with no arguments is kept as it is.
             return Visit(node.Arguments.FirstOrDefault()) ?? node;

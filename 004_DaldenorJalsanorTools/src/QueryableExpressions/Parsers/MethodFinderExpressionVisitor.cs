@@ -8,19 +8,19 @@ namespace Daldenor.Jalsanor.Tools.QueryableExpressions.Parsers
     /// </summary>
     public class MethodFinderExpressionVisitor : ExpressionVisitor
     {
-        private bool _isFind;
+        private bool _isFound;
         private String _linqMethod;
 
         public static bool Find(Expression expr, string linqMethod)
         {
             var visitor = new MethodFinderExpressionVisitor() { _linqMethod = linqMethod };
             visitor.Visit(expr);
-            return visitor._isFind;
+            return visitor._isFound;
         }
 
         protected override Expression VisitMethodCall(MethodCallExpression expression)
         {
-            _isFind = _isFind || _linqMethod.Equals(expression.Method.Name);
+            _isFound = _isFound || _linqMethod.Equals(expression.Method.Name);
             // The child nodes are not visited, so only the root call is checked.
             return expression;
         }

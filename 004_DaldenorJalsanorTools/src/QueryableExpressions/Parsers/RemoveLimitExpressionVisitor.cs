@@ -9,13 +9,13 @@ namespace Daldenor.Jalsanor.Tools.QueryableExpressions.Parsers
     /// </summary>
     public class RemoveLimitExpressionVisitor : ExpressionVisitor
     {
-        private bool _allreadyFind;
+        private bool _alreadyFound;
 
         public int Limit { get; private set; }
 
         private RemoveLimitExpressionVisitor()
         {
-            _allreadyFind = false;
+            _alreadyFound = false;
         }
 
         public static Expression Convert(Expression expression)
@@ -33,9 +33,9 @@ namespace Daldenor.Jalsanor.Tools.QueryableExpressions.Parsers
 
         protected override Expression VisitMethodCall(MethodCallExpression node)
         {
-            if (!_allreadyFind && node.Method.Name == "Take")
+            if (!_alreadyFound && node.Method.Name == "Take")
             {
-                _allreadyFind = true;
+                _alreadyFound = true;
                 // The count must be a constant int; a Take with a computed count throws here.
                 Limit = (int)((ConstantExpression)node.Arguments[1]).Value;
                 return Visit(node.Arguments.FirstOrDefault());
