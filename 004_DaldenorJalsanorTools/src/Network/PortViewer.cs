@@ -33,7 +33,7 @@ namespace Daldenor.Jalsanor.Tools.Network
 
             offset += 4; //DWORD is four bytes
 
-            var rowEnd = new IPEndPoint(IPAddress.Any, port);
+            var searchedEnd = new IPEndPoint(IPAddress.Any, port);
             for (int i = 0; i < tableEntryCount; i++)
             {
                 offset += 4;
@@ -52,7 +52,7 @@ namespace Daldenor.Jalsanor.Tools.Network
 
                 // IPEndPoint compares address and port, so a socket bound to a specific address
                 // does not match the Any endpoint.
-                if (Equals(usedEnd, rowEnd))
+                if (Equals(usedEnd, searchedEnd))
                 {
                     pid = processId;
                     return true;

@@ -26,8 +26,8 @@ namespace Daldenor.Jalsanor.Tools.Queues
         //Событиее которое сигналиирует о новых данных в очереди
         private readonly ManualResetEventSlim _manualResetEventSource = new ManualResetEventSlim(false);
 
-        //Задача которая конвертирует файлы
-        private readonly Thread _convertationTask;
+        //Поток, который обрабатывает очередь
+        private readonly Thread _processThread;
 
         //Признак того что объект уже удалили
         private bool _disposed;
@@ -68,12 +68,12 @@ namespace Daldenor.Jalsanor.Tools.Queues
             var token = _cancellationTokenSource.Token;
             // A dedicated thread rather than a pool task, since the loop blocks and sleeps for the
             // whole life of the object.
-            _convertationTask = new Thread(() => QueueProcessThreadProc(token))
+            _processThread = new Thread(() => QueueProcessThreadProc(token))
             {
                 Name = Name + ".QueueProcess",
                 Priority = ThreadPriority.Normal
             };
-            _convertationTask.Start();
+            _processThread.Start();
         }
 
         /// <summary>
@@ -176,7 +176,7 @@ namespace Daldenor.Jalsanor.Tools.Queues
             _cancellationTokenSource.Cancel();
             // Join waits for the callback in progress to end before the token and event are
             // disposed, or the worker could touch disposed objects.
-            _convertationTask.Join();
+            _processThread.Join();
             _cancellationTokenSource.Dispose();
             _manualResetEventSource.Dispose();
 

@@ -57,17 +57,17 @@ namespace Daldenor.Jalsanor.Tools.ScheduleHarmonization
                 {
                     // The candidate list is rebuilt every time because result grows inside this
                     // loop; the cost is quadratic in list size.
-                    var activeElements = oldElements
+                    var freeKeys = oldElements
                         .Select(x => x.Key)
                         .Union(input.NewElements.Select(input.GetKey), input.KeyComparer)
                         .Where(x => !result.ContainsKey(x))
                         .ToList();
 
-                    if (activeElements.Count > 0)
+                    if (freeKeys.Count > 0)
                     {
-                        var activeElement = activeElements[0];
-                        result[activeElement] = newElement.Value;
-                        remapping[newElement.Key] = activeElement;
+                        var freeKey = freeKeys[0];
+                        result[freeKey] = newElement.Value;
+                        remapping[newElement.Key] = freeKey;
                     }
                 }
             }

@@ -69,11 +69,11 @@ namespace Daldenor.Jalsanor.Tools.Serialization
 			}
 			else
 			{
-				var valueV = item.Element(part);
+				var valueElement = item.Element(part);
 
-				if (valueV != null)
+				if (valueElement != null)
 				{
-					value = serializer.Deserialize(valueV, typeof(TValue));
+					value = serializer.Deserialize(valueElement, typeof(TValue));
 				}
 			}
 			return value;
@@ -91,11 +91,11 @@ namespace Daldenor.Jalsanor.Tools.Serialization
 			}
 			else
 			{
-				var keyV = item.Element(part);
+				var keyElement = item.Element(part);
 
-				if (keyV != null)
+				if (keyElement != null)
 				{
-					key = serializer.Deserialize(keyV, typeof(TKey));
+					key = serializer.Deserialize(keyElement, typeof(TKey));
 				}
 			}
 			return key;

@@ -202,31 +202,31 @@ namespace Daldenor.Jalsanor.Tools.Serialization
 		{
 			var members = GetOwnMembers(target).ToDictionary(x => x.Name);
 
-			foreach (var kvpAttribute in serialized.Attributes())
+			foreach (var attribute in serialized.Attributes())
 			{
-				var memberName = kvpAttribute.Name.LocalName;
+				var memberName = attribute.Name.LocalName;
 				if (members.ContainsKey(memberName))
 				{
 					var member = members[memberName];
 					var type = (member as PropertyInfo)?.PropertyType ?? (member as FieldInfo)?.FieldType;
 					if (type != null)
 					{
-						var memberValue = ConvertStringToObject(kvpAttribute.Value, type);
+						var memberValue = ConvertStringToObject(attribute.Value, type);
 						SetMemberValue(target, member, memberValue);
 					}
 				}
 			}
 
-			foreach (var kvpElement in serialized.Elements())
+			foreach (var memberElement in serialized.Elements())
 			{
-				var memberName = kvpElement.Name.LocalName;
+				var memberName = memberElement.Name.LocalName;
 				if (members.ContainsKey(memberName))
 				{
 					var member = members[memberName];
 					var type = (member as PropertyInfo)?.PropertyType ?? (member as FieldInfo)?.FieldType;
 					if (type != null)
 					{
-						var memberValue = Deserialize(kvpElement, type);
+						var memberValue = Deserialize(memberElement, type);
 						SetMemberValue(target, member, memberValue);
 					}
 				}

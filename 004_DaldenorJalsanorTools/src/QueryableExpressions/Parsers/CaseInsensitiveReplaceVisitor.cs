@@ -24,9 +24,9 @@ namespace Daldenor.Jalsanor.Tools.QueryableExpressions.Parsers
 
         protected override Expression VisitBinary(BinaryExpression node)
         {
-            var method = node.NodeType;
-            if (method == ExpressionType.Equal ||
-                method == ExpressionType.NotEqual)
+            var nodeType = node.NodeType;
+            if (nodeType == ExpressionType.Equal ||
+                nodeType == ExpressionType.NotEqual)
             {
                 // Both sides must be string; ToLower on a null operand throws at run time when
                 // compiled in memory.
@@ -34,7 +34,7 @@ namespace Daldenor.Jalsanor.Tools.QueryableExpressions.Parsers
                 {
                     var toLowerLeft = Expression.Call(node.Left, ToLowerMethodName, new Type[0]);
                     var toLowerRight = Expression.Call(node.Right, ToLowerMethodName, new Type[0]);
-                    return Expression.MakeBinary(method, toLowerLeft, toLowerRight);
+                    return Expression.MakeBinary(nodeType, toLowerLeft, toLowerRight);
                 }
             }
             return base.VisitBinary(node);
@@ -54,13 +54,13 @@ namespace Daldenor.Jalsanor.Tools.QueryableExpressions.Parsers
 
                     if (node.Object.Type == typeof(string) && argument.Type == typeof(string))
                     {
-                        var toLowerLeft = Expression.Call(argument, ToLowerMethodName, new Type[0]);
-                        var toLowerRight = Expression.Call(node.Object, ToLowerMethodName, new Type[0]);
+                        var toLowerArgument = Expression.Call(argument, ToLowerMethodName, new Type[0]);
+                        var toLowerInstance = Expression.Call(node.Object, ToLowerMethodName, new Type[0]);
 
                         // Lookup by name with one string parameter, so only the single-argument
                         // overloads are rebuilt.
                         var method = typeof(string).GetMethod(name, new[] { typeof(string) });
-                        return Expression.Call(toLowerRight, method, toLowerLeft);
+                        return Expression.Call(toLowerInstance, method, toLowerArgument);
                     }
 
                 }
