@@ -22,10 +22,10 @@ namespace Daldenor.Jalsanor.Tools.Network
         public static string CreateAttachentsString(IEnumerable<string> files)
         {
             // Null is treated as an empty list.
-            var attachments = files?.ToArray() ?? Array.Empty<string>(); ;
+            var attachments = files?.ToArray() ?? Array.Empty<string>();
             return !attachments.Any() 
                 ? string.Empty 
-                : string.Join(";", attachments);
+                : string.Join(EMailSender.AttachmentSeparator.ToString(), attachments);
         }
 
         public override string ToString()

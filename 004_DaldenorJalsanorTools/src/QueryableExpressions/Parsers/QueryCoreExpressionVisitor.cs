@@ -11,7 +11,7 @@ namespace Daldenor.Jalsanor.Tools.QueryableExpressions.Parsers
     /// </summary>
     public class QueryCoreExpressionVisitor<T> : ExpressionVisitor
     {
-        private readonly String[] _allowMethods = { "OrderByDescending", "OrderBy", "OrderByDescending", "ThenBy", "ThenByDescending", "Where" };
+        private readonly String[] _allowMethods = { "OrderByDescending", "OrderBy", "ThenBy", "ThenByDescending", "Where" };
 
         private bool _isCoreMethod;
 
