@@ -74,7 +74,7 @@ namespace ACSEventsMSSQLToSQLiteMigrator
         /// overwrites an earlier one. The values are applied to [Person] only after all events are
         /// copied.
         /// </summary>
-        private Dictionary<Guid, (Guid division, Guid position)> _epmloyeeUpdateCache = new Dictionary<Guid, (Guid division, Guid position)>();
+        private Dictionary<Guid, (Guid division, Guid position)> _employeeUpdateCache = new Dictionary<Guid, (Guid division, Guid position)>();
         #endregion
 
         private IEnumerable<SqlConnection> _mssqlConnections;
@@ -262,9 +262,9 @@ namespace ACSEventsMSSQLToSQLiteMigrator
             }
         }
 
-        private bool TryOpenConnection(out SqlConnection openConection)
+        private bool TryOpenConnection(out SqlConnection openConnection)
         {
-            openConection = null;
+            openConnection = null;
 
             // Connections are tried in the order GetConnections returns them, and the first one
             // that opens wins.
@@ -273,12 +273,12 @@ namespace ACSEventsMSSQLToSQLiteMigrator
                 try
                 {
                     connection.Open();
-                    openConection = connection;
+                    openConnection = connection;
 
                     return true;
                 }
-                catch (SqlException mssqlExecption)
-                when (mssqlExecption.Number == 18456) //неудачная попыта аврторизации
+                catch (SqlException mssqlException)
+                when (mssqlException.Number == 18456) //неудачная попыта аврторизации
                 {
                     Logger.Log("Не удалось подключиться к бд. Судя по всему не угадали с шифрованием пароля. Попробуем решить проблему");
                     connection.Dispose();
@@ -785,7 +785,7 @@ namespace ACSEventsMSSQLToSQLiteMigrator
                 // committed after the loop, including when the loop was cancelled.
                 SqliteTransaction fragmentTransaction = sqlite.BeginTransaction();
 
-                int connlateId = 1;
+                int eventNumber = 1;
                 // These two message types carry a breathalyzer reading inside their English text.
                 Guid grantedAccessId = _acsEvents[GrantedPassageAccessIndex];
                 Guid deniedAccessId = _acsEvents[DeniedPassageAccessIndex];
@@ -813,14 +813,13 @@ namespace ACSEventsMSSQLToSQLiteMigrator
                     Guid userGuid = dataReader.SafeGetGuid(9);
                     dataReader.SafeGetString(10);
                     Guid userDivision = dataReader.SafeGetGuid(11);
-                    // Column 12 of the SELECT is [KeyID] and column 13 is [PositionID].
-                    Guid keyGuid = dataReader.SafeGetGuid(GrantedPassageAccessIndex);
-                    Guid emlpoyeePosition = dataReader.SafeGetGuid(DeniedPassageAccessIndex);
+                    Guid keyGuid = dataReader.SafeGetGuid(12);
+                    Guid employeePosition = dataReader.SafeGetGuid(13);
                     // Only events that carry a division or position update the cache, so an event
                     // with neither leaves earlier values in place.
-                    if ((userDivision != Guid.Empty) || (emlpoyeePosition != Guid.Empty))
+                    if ((userDivision != Guid.Empty) || (employeePosition != Guid.Empty))
                     {
-                        _epmloyeeUpdateCache[employeeGuid] = (userDivision, emlpoyeePosition);
+                        _employeeUpdateCache[employeeGuid] = (userDivision, employeePosition);
                     }
 
                     bool isAlcotest = (messageId == grantedAccessId) || (messageId == deniedAccessId);
@@ -845,13 +844,13 @@ namespace ACSEventsMSSQLToSQLiteMigrator
                                 promilleParsed = TryParseAlcotestersValue(text, out promille);
                             }
 
-                            SqliteCommand insertCommandTest = new SqliteCommand
+                            SqliteCommand insertTextCommand = new SqliteCommand
                             {
                                 Connection = sqlite,
                                 Transaction = fragmentTransaction
                             };
 
-                            ExecAddToMessageText(insertCommandTest, messageText, locale, text, currentTime);
+                            ExecAddToMessageText(insertTextCommand, messageText, locale, text, currentTime);
                         }
                     }
 
@@ -922,15 +921,15 @@ namespace ACSEventsMSSQLToSQLiteMigrator
 
                     // Every 2000th event reports progress and commits, which bounds the work lost
                     // on failure to one batch.
-                    if (connlateId % 2000 == 0)
+                    if (eventNumber % 2000 == 0)
                     {
-                        md.Iteration = connlateId;
+                        md.Iteration = eventNumber;
                         MoveProcess?.Invoke(this, md);
                         fragmentTransaction.Commit();
                         fragmentTransaction.Dispose();
                         fragmentTransaction = sqlite.BeginTransaction();
                     }
-                    connlateId++;
+                    eventNumber++;
                 }
                 fragmentTransaction?.Commit();
                 fragmentTransaction?.Dispose();
@@ -950,17 +949,17 @@ namespace ACSEventsMSSQLToSQLiteMigrator
             int openingBracketIndex = msg.IndexOf('(');
             int closingBracketIndex = msg.IndexOf(')');
 
-            int numberLenght = closingBracketIndex - openingBracketIndex - 1;
+            int numberLength = closingBracketIndex - openingBracketIndex - 1;
             if ((openingBracketIndex == -1)
                 || (closingBracketIndex == -1)
-                || (numberLenght < 1))
+                || (numberLength < 1))
             {
                 return false;
             }
 
             // Uses invariant culture, so "." is the decimal separator. NumberStyles.Any also
             // accepts signs and thousands separators.
-            return double.TryParse(msg.Substring(openingBracketIndex + 1, numberLenght), NumberStyles.Any, CultureInfo.InvariantCulture, out promille);
+            return double.TryParse(msg.Substring(openingBracketIndex + 1, numberLength), NumberStyles.Any, CultureInfo.InvariantCulture, out promille);
         }
 
         /// <summary>
@@ -1004,35 +1003,35 @@ namespace ACSEventsMSSQLToSQLiteMigrator
         {
             MoveDescription md = new MoveDescription
             {
-                Count = _epmloyeeUpdateCache.Count,
+                Count = _employeeUpdateCache.Count,
                 Iteration = 0,
                 OperationName = TextResourcesHelper.GetString(TextResources.EmployeeUpdateProcess)
             };
 
             int updateEmp = 1;
 
-            Logger.Log($"Обновление должностей и подразделений. Всего {_epmloyeeUpdateCache.Count}");
+            Logger.Log($"Обновление должностей и подразделений. Всего {_employeeUpdateCache.Count}");
 
-            if (_epmloyeeUpdateCache.Count > 0)
+            if (_employeeUpdateCache.Count > 0)
             {
                 MoveProcess?.Invoke(this, md);
 
-                foreach (KeyValuePair<Guid, (Guid division, Guid position)> employeeUpdate in _epmloyeeUpdateCache)
+                foreach (KeyValuePair<Guid, (Guid division, Guid position)> employeeUpdate in _employeeUpdateCache)
                 {
                     if (cancellationToken.IsCancellationRequested)
                     {
                         return;
                     }
 
-                    Guid emlpoyeeHash = employeeUpdate.Key;
+                    Guid employeeHash = employeeUpdate.Key;
                     Guid divisionId = employeeUpdate.Value.division;
                     Guid positionId = employeeUpdate.Value.position;
 
                     // The cache key is the event's [SubSubjectID]. Only employees found in
                     // _employeeCache are updated, but every entry advances the progress counter.
-                    if (_employeeCache.TryGetValue(emlpoyeeHash, out int emlpoyeeId))
+                    if (_employeeCache.TryGetValue(employeeHash, out int employeeId))
                     {
-                        string query = $"UPDATE [Person] SET [GroupId] = '{divisionId.ToUpper()}', [PositionId] = '{positionId.ToUpper()}' WHERE [id] = {emlpoyeeId}";
+                        string query = $"UPDATE [Person] SET [GroupId] = '{divisionId.ToUpper()}', [PositionId] = '{positionId.ToUpper()}' WHERE [id] = {employeeId}";
 
                         SQLiteWriter.Execute(sqlite, query);
                     }
@@ -1155,10 +1154,10 @@ namespace ACSEventsMSSQLToSQLiteMigrator
         /// </summary>
         public static SqlDataReader GetEmployers(SqlConnection connection)
         {
-            SqlCommand db = new SqlCommand(
+            SqlCommand employers = new SqlCommand(
                 @"SELECT [ID], [EmployeeID], [Name], [Surname], [Patronymic], [Position], [WorkPhone], [PersonalPhone], [Division], [Photo] FROM [VNEvent].[dbo].[Employers]", connection);
 
-            return db.ExecuteReader();
+            return employers.ExecuteReader();
         }
 
         #region Сотрудники, что фигурируют в истории, но не имеют собственной
@@ -1182,7 +1181,7 @@ namespace ACSEventsMSSQLToSQLiteMigrator
             List<(Guid, string)> employeesWithoutInfo = new List<(Guid, string)>(5000);
             // The timer checks the token every 5 seconds and cancels the running command, because
             // the long query would otherwise ignore cancellation until it finished.
-            using (Timer cancelCmdGoose = new Timer(cancelCommand, (cmdEmployeesWithoutInfo, cancellationToken), 5000, 5000))
+            using (Timer cancelCommandTimer = new Timer(cancelCommand, (cmdEmployeesWithoutInfo, cancellationToken), 5000, 5000))
             using (SqlDataReader reader = cmdEmployeesWithoutInfo.ExecuteReader())
             {
                 // A cancelled command may still return a reader. Checking the token here turns
@@ -1200,9 +1199,7 @@ namespace ACSEventsMSSQLToSQLiteMigrator
             // Runs on a timer thread. The state arrives as a boxed tuple and is cast back.
             void cancelCommand(object arg)
             {
-                var argProcesed = ((SqlCommand, CancellationToken))arg;
-                SqlCommand cmd = argProcesed.Item1;
-                CancellationToken cToken = argProcesed.Item2;
+                var (cmd, cToken) = ((SqlCommand, CancellationToken))arg;
                 if (cToken.IsCancellationRequested)
                 {
                     Logger.Log("Абортируем команду вычисления сотрудников так как запущена остановка миграции");
@@ -1238,10 +1235,10 @@ namespace ACSEventsMSSQLToSQLiteMigrator
         /// </summary>
         public static bool SatisfiesVersionRequirements(SqlConnection connection)
         {
-            SqlCommand count = new SqlCommand
+            SqlCommand version = new SqlCommand
                 ("SELECT MAX(Version) FROM VNEvent.dbo.DBVersion", connection);
 
-            using (SqlDataReader reader = count.ExecuteReader())
+            using (SqlDataReader reader = version.ExecuteReader())
             {
                 if (reader.Read())
                     return reader.GetInt32(0) >= MinVNEventVersion;
