@@ -59,12 +59,7 @@ namespace ACSEventsMSSQLToSQLiteMigrator
         /// </summary>
         public static string TemporaryBaseName 
         {
-            get
-            {
-                string tmpDir = Path.GetTempPath();
-                string tmpSqlite = $"tempdb_{Guid.NewGuid()}.db";
-                return Path.Combine(tmpDir, tmpSqlite);
-            }
+            get { return Path.Combine(Path.GetTempPath(), $"tempdb_{Guid.NewGuid()}.db"); }
         }
 
         public static bool CopyTempDB(string vnPath, string tempDB)
@@ -142,9 +137,7 @@ namespace ACSEventsMSSQLToSQLiteMigrator
         {
             // Single quotes are doubled so a path containing a quote stays inside the quoted Data
             // Source value.
-            var connection = new SqliteConnection($"Data Source='{tempDB?.Replace("'", "''")}'");
-
-            return connection;
+            return new SqliteConnection($"Data Source='{tempDB?.Replace("'", "''")}'");
         }
 
         public static void Execute(SqliteConnection connection, string cmdText)
